@@ -145,7 +145,7 @@ namespace RalriDex
             try
             {
                 IPCPipe pipe = new IPCPipe();
-                pipe.Listen(Program.PIPE_NAME, this.JoinGroup, IPCPipe.Mode.APPDOMAIN);
+                pipe.Listen(Program.PIPE_NAME, this.JoinGroup, IPCPipe.Mode.MultiUser);
             }
             catch (Exception ex)
             {

@@ -132,7 +132,9 @@ namespace RalriDex.BuisnessLogic
                     printDocument.DocumentName = doc.DocumentName;
 
                     //sometime when printing from profile no printer name supplied, then use the printer in doc payload
-                    if (doc.PrinterName != null)
+                    // Only an installed printer's name is taken here: Mono's PrinterSettings throws for
+                    // any other, such as "DEFAULT", which is resolved below.
+                    if (PrinterSettings.InstalledPrinters.Cast<string>().Contains(doc.PrinterName))
                     {
                         printDocument.PrinterSettings.PrinterName = doc.PrinterName;
                     }
@@ -348,7 +350,7 @@ namespace RalriDex.BuisnessLogic
             }
 
             // Any orientation other than Landscape prints portrait.
-            printDocument.DefaultPageSettings.Landscape = doc.PrintSettings.Orientation == Orientation.Landscape;
+            printDocument.DefaultPageSettings.Landscape = doc.PrintSettings.Orientation == Orientation.LANDSCAPE;
         }
     }
 

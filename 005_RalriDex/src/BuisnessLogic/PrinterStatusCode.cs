@@ -1,0 +1,4 @@
+namespace RalriDex.BuisnessLogic
+{
+    public enum PrinterStatusCode { Success }
+}
