@@ -47,6 +47,7 @@ namespace RalriDex.BuisnessLogic
             ReadAdapterType(obj);
             ReadIndex(obj);
             ReadMacAddress(obj);
+            ReadPNPDeviceId(obj);
         }
 
         /// <summary>

@@ -48,6 +48,7 @@ namespace RalriDex.BuisnessLogic
             ReadIndex(obj);
             ReadMacAddress(obj);
             ReadIPConnectionMetric(obj);
+            ReadPNPDeviceId(obj);
         }
 
         /// <summary>
