@@ -11,13 +11,10 @@ namespace System.Management
 {
     public class PropertyData
     {
-        public PropertyData(string name, object value)
+        public PropertyData(object value)
         {
-            Name = name;
             Value = value;
         }
-
-        public string Name { get; }
 
         public object Value { get; }
     }
@@ -28,7 +25,7 @@ namespace System.Management
 
         public PropertyData this[string name] => properties.TryGetValue(name, out PropertyData data) ? data : null;
 
-        internal void Add(string name, object value) => properties[name] = new PropertyData(name, value);
+        internal void Add(string name, object value) => properties[name] = new PropertyData(value);
 
         public IEnumerator<PropertyData> GetEnumerator() => properties.Values.GetEnumerator();
 
