@@ -136,8 +136,8 @@ namespace PdfiumViewer
                 float scale = Math.Min(area.Width / size.Width, area.Height / size.Height);
                 var bounds = new Rectangle(area.X, area.Y, (int)(size.Width * scale), (int)(size.Height * scale));
                 PrinterResolution resolution = e.PageSettings.PrinterResolution;
-                float dpiX = printMode == PdfPrintMode.AdjustDpi && resolution.X > 0 ? resolution.X : 150;
-                float dpiY = printMode == PdfPrintMode.AdjustDpi && resolution.Y > 0 ? resolution.Y : dpiX;
+                float dpiX = resolution.X > 0 ? resolution.X : 150;
+                float dpiY = resolution.Y > 0 ? resolution.Y : dpiX;
                 Render(pageToPrint, e.Graphics, dpiX, dpiY, bounds, PdfRenderFlags.CorrectFromDpi | PdfRenderFlags.ForPrinting);
                 pageToPrint++;
                 e.HasMorePages = pageToPrint < PageCount;

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Specialized;
 using System.Configuration;
 using System.Diagnostics;
 using System.IO;
@@ -24,7 +23,7 @@ namespace RalriDex.Tests
         /// <summary>Changes a setting of the program's App.config in Mono's loaded configuration.</summary>
         public static void SetAppSetting(string key, string value)
         {
-            NameValueCollection loaded = ConfigurationManager.AppSettings;
+            _ = ConfigurationManager.AppSettings; // loads the configuration changed below
             object configSystem = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
             var configuration = (Configuration)configSystem.GetType().GetField("cfg", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(configSystem);
             configuration.AppSettings.Settings[key].Value = value;
