@@ -4,6 +4,7 @@
 // answers whether V is older than the latest version given on the command line.
 // Usage: mono RelayStandIn.exe http://localhost:8090/ LATEST_VERSION
 using System;
+using System.Security.Cryptography;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.AspNet.SignalR;
@@ -49,6 +50,9 @@ namespace RelayStandIn
         public static void Main(string[] args)
         {
             LatestVersion = Version.Parse(args[1]);
+            // Mono makes the user's data protection key on first use, and two connections negotiating at
+            // once can each make one, so that one's token fails (400) with the other's key: made here first.
+            ProtectedData.Protect(new byte[1], null, DataProtectionScope.CurrentUser);
             using (WebApp.Start<Startup>(args[0]))
             {
                 Console.WriteLine("Relay stand-in on " + args[0] + ", latest version " + LatestVersion);
