@@ -125,7 +125,7 @@ namespace RalriDex
                 // set on the tray icon.
                 this.TelritraPrintToolForm_Resize(this, null);
             }
-            catch (TargetInvocationException ex)
+            catch (Exception ex)
             {
                 this.DisplayError(string.Format("RalriDex is not able to start on {0}", serverURI));
                 RalriDexLogger.Log(LogLevel.Error, "TelritraPrintToolForm_Load: Server failed to start. A server is already running on " + serverURI);
@@ -281,16 +281,23 @@ namespace RalriDex
         private delegate void UpdateMenuDelegate(bool needUpdate);
         private void DoVersionCheck(object state)
         {
-            MPTCheckResponseData responseData = RalriDexUpdaterHelper.DoCheck();
+            try
+            {
+                MPTCheckResponseData responseData = RalriDexUpdaterHelper.DoCheck();
 
-            // This timer callback runs on a thread-pool thread, so the menu change is marshalled
-            // to the UI thread. Invoke blocks until UpdateMenu has finished.
-            this.Invoke(new UpdateMenuDelegate(this.UpdateMenu), new object[] { responseData.NeedUpdate });
+                // This timer callback runs on a thread-pool thread, so the menu change is marshalled
+                // to the UI thread. Invoke blocks until UpdateMenu has finished.
+                this.Invoke(new UpdateMenuDelegate(this.UpdateMenu), new object[] { responseData.NeedUpdate });
+            }
+            catch (Exception ex)
+            {
+                RalriDexLogger.LogException(ex);
+            }
 
             int interval = RalriDexUpdaterHelper.GetCheckerTimeInterval(isInitialTime: false);
             // Re-armed only after the check and the menu update have completed, so the next
-            // interval is measured from the end of this check.
-            checkerTimer.Change(interval, System.Threading.Timeout.Infinite);
+            // interval is measured from the end of this check. Close disposes and clears the timer.
+            checkerTimer?.Change(interval, System.Threading.Timeout.Infinite);
         }
         private void UpdateMenu(bool needUpdate)
         {

@@ -1,8 +1,11 @@
 using System;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Net.NetworkInformation;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using System.Xml.Linq;
 using Xunit;
 
 namespace RalriDex.Tests
@@ -15,6 +18,32 @@ namespace RalriDex.Tests
         public ProgramHubTests(ProgramFixture program)
         {
             this.program = program;
+        }
+
+        /// <summary>
+        /// A second copy finds the hub's address taken by the fixture's program, and its relay
+        /// address is one that the SignalR client refuses.
+        /// </summary>
+        [Fact]
+        public void ProgramClosesWhenNeitherTheHubNorTheRelayClientStarts()
+        {
+            string directory = Path.Combine(Path.GetTempPath(), "RalriDex-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(directory);
+            foreach (string file in Directory.GetFiles(ProgramFixture.ExeDirectory))
+                File.Copy(file, Path.Combine(directory, Path.GetFileName(file)));
+            string configPath = Path.Combine(directory, "RalriDex.exe.config");
+            XDocument config = XDocument.Load(configPath);
+            config.Descendants("add").Single(add => (string)add.Attribute("key") == "RelayServiceURL").SetAttributeValue("value", "http://localhost:8090/?group=1");
+            config.Save(configPath);
+
+            using (Process second = Process.Start(new ProcessStartInfo("mono", Path.Combine(directory, "RalriDex.exe")) { UseShellExecute = false }))
+            {
+                bool closed = second.WaitForExit(60000);
+                if (!closed) second.Kill();
+                Assert.True(closed, "RalriDex kept running without a hub or a relay client");
+            }
+            Assert.Contains("Relay client failed to start", TestSupport.LogText(directory));
+            Directory.Delete(directory, true);
         }
 
         [Fact]

@@ -1,4 +1,6 @@
 using System;
+using System.Reflection;
+using System.Runtime.Serialization;
 using RalriDex.BusinessLogic;
 using Xunit;
 
@@ -49,6 +51,18 @@ namespace RalriDex.Tests
             MPTCheckResponseData responseData = RalriDexUpdaterHelper.DoCheck();
             Assert.NotNull(responseData);
             Assert.False(responseData.NeedUpdate);
+        }
+
+        /// <summary>
+        /// The timer's check on a form whose menu is gone and whose timer is cleared, as after Close.
+        /// Not constructed, so no window is made in the test domain.
+        /// </summary>
+        [Fact]
+        public void CheckOnAClosedFormThrowsNothing()
+        {
+            object form = FormatterServices.GetUninitializedObject(typeof(TelritraPrintToolForm));
+            GC.SuppressFinalize(form);
+            typeof(TelritraPrintToolForm).GetMethod("DoVersionCheck", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null });
         }
     }
 }
