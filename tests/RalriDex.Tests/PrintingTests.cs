@@ -1,4 +1,7 @@
 using System;
+using System.Drawing;
+using System.Drawing.Printing;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using RalriDex.BuisnessLogic;
@@ -24,6 +27,22 @@ namespace RalriDex.Tests
                 usePdfium.SetValue(null, false);
             }
             Assert.Equal(2, TestSupport.WaitForNewPdf(before));
+        }
+
+        [Fact]
+        public void FirstPagePrintsAgainAfterItWasPrinted()
+        {
+            MethodInfo printPage = typeof(PDFPrinterHelper).GetMethod("PrintPage", BindingFlags.NonPublic | BindingFlags.Instance);
+            using (var helper = new PDFPrinterHelper())
+            using (var paper = new Bitmap(850, 1100))
+            using (Graphics graphics = Graphics.FromImage(paper))
+            {
+                helper.LoadPDFDocument(new MemoryStream(TestSupport.TwoPagePdf), out bool _);
+                var ev = new PrintPageEventArgs(graphics, new Rectangle(0, 0, 850, 1100), new Rectangle(0, 0, 850, 1100), new PageSettings());
+                printPage.Invoke(helper, new object[] { 0, ev });
+                printPage.Invoke(helper, new object[] { 0, ev });
+                Assert.True(ev.HasMorePages);
+            }
         }
 
         [Fact]

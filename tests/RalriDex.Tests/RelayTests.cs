@@ -2,6 +2,8 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Specialized;
 using System.Configuration;
+using System.Linq;
+using System.Threading;
 using Microsoft.AspNet.SignalR.Client;
 using Newtonsoft.Json.Linq;
 using RalriDex.BusinessLogic;
@@ -61,6 +63,24 @@ namespace RalriDex.Tests
                 page.Relay.Invoke("Send", browserId, "page", TestSupport.Payload("DATAMAX", "Label", label)).Wait();
                 Assert.Equal(label, TestSupport.WaitForLabelBytes(before, label.Length));
             }
+        }
+
+        /// <summary>The fewest pool threads at work over two seconds.</summary>
+        private static int BusyPoolThreads() => Enumerable.Range(0, 8).Min(_ =>
+        {
+            Thread.Sleep(250);
+            ThreadPool.GetMaxThreads(out int max, out int _);
+            ThreadPool.GetAvailableThreads(out int available, out int _);
+            return max - available;
+        });
+
+        [Fact]
+        public void ClientOfAnUnreachableRelayHoldsNoThreadUntilItsNextAttempt()
+        {
+            int before = BusyPoolThreads();
+            new RalriDexClient("http://localhost:9/", Guid.NewGuid().ToString());
+            Thread.Sleep(3000);
+            Assert.InRange(BusyPoolThreads(), 0, before + 1);
         }
 
         [Fact]

@@ -82,7 +82,10 @@ namespace RalriDex.BuisnessLogic
 
             Rectangle m = ev.PageBounds;
 
-            using (Image image = GetPage(pageToPrint))
+            Image image = GetPage(pageToPrint);
+            // The cached first page is not disposed here: GetPage hands it out again, and Dispose
+            // releases it.
+            using (image == this.firstPage ? null : image)
             {
                 using (MemoryStream ms = new MemoryStream())
                 {

@@ -62,13 +62,12 @@ namespace RalriDex.BusinessLogic
             if (_connection == null || _connection.State == ConnectionState.Disconnected)
             {
                 // Retries without limit, two minutes apart. Each attempt blocks in Wait until its
-                // continuation, including any retry, finishes.
+                // continuation finishes; a retry runs later on its own thread.
                 _connection.Start().ContinueWith(task =>
                      {
                          if (task.IsFaulted)
                          {
-                             System.Threading.Thread.Sleep(TIME_DELAY);
-                             startSingleConnectionWithRetry();
+                             Task.Delay(TIME_DELAY).ContinueWith(delay => startSingleConnectionWithRetry());
                          }
                          else
                          {
@@ -88,8 +87,7 @@ namespace RalriDex.BusinessLogic
                 {
                     if (task.IsFaulted)
                     {
-                        System.Threading.Thread.Sleep(TIME_DELAY);
-                        startMultipleConnectionWithRetry();
+                        Task.Delay(TIME_DELAY).ContinueWith(delay => startMultipleConnectionWithRetry());
                     }
                     else
                     {
@@ -164,7 +162,7 @@ namespace RalriDex.BusinessLogic
             if (!string.IsNullOrWhiteSpace(groupID))
             {
                 _groupID = groupID;
-                _hubProxy.Invoke<string>("JoinGroup", groupID);
+                _hubProxy.Invoke<string>("JoinGroup", groupID).ContinueWith(task => RalriDexLogger.LogException(task.Exception), TaskContinuationOptions.OnlyOnFaulted);
             }
         }
 
@@ -178,7 +176,7 @@ namespace RalriDex.BusinessLogic
                 if (!string.IsNullOrWhiteSpace(groupId))
                 {
                     _groupID = groupId;
-                    _hubProxy.Invoke<string>("JoinGroup", groupId);
+                    _hubProxy.Invoke<string>("JoinGroup", groupId).ContinueWith(task => RalriDexLogger.LogException(task.Exception), TaskContinuationOptions.OnlyOnFaulted);
                 }
             }
 
