@@ -24,7 +24,8 @@ namespace System.Printing
             new PrinterSettings { PrinterName = FullName }.IsValid ? PrintQueueStatus.None : PrintQueueStatus.NotAvailable;
     }
 
-    public class PrintQueueCollection : IEnumerable<PrintQueue>
+    // Neither the collection nor the server holds a spooler handle here, so Dispose has nothing to release.
+    public class PrintQueueCollection : IEnumerable<PrintQueue>, IDisposable
     {
         private readonly List<PrintQueue> queues;
 
@@ -36,10 +37,18 @@ namespace System.Printing
         public IEnumerator<PrintQueue> GetEnumerator() => queues.GetEnumerator();
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+
+        public void Dispose()
+        {
+        }
     }
 
-    public class LocalPrintServer
+    public class LocalPrintServer : IDisposable
     {
+        public void Dispose()
+        {
+        }
+
         // Every CUPS queue is reachable from this host, so each type asked for gives all of them.
         public PrintQueueCollection GetPrintQueues(EnumeratedPrintQueueTypes[] types) =>
             new PrintQueueCollection(PrinterSettings.InstalledPrinters.Cast<string>().Select(name => new PrintQueue(name)));

@@ -37,9 +37,9 @@ namespace RalriDex.BuisnessLogic
             try
             {
                 Documents = new List<Document>();
-                if (!string.IsNullOrEmpty(ConfigurationManager.AppSettings["DocumentExpirationInMinutes"]) && int.Parse(ConfigurationManager.AppSettings["DocumentExpirationInMinutes"]) > 0)
+                if (int.TryParse(ConfigurationManager.AppSettings["DocumentExpirationInMinutes"], out int expirationInMinutes) && expirationInMinutes > 0)
                 {
-                    DocumentExpirationInMinutes = int.Parse(ConfigurationManager.AppSettings["DocumentExpirationInMinutes"]);
+                    DocumentExpirationInMinutes = expirationInMinutes;
                 }
                 Task.Factory.StartNew(() =>
                 {

@@ -22,18 +22,19 @@ namespace RalriDex.BuisnessLogic
         {
             try
             {
-                LocalPrintServer myPrintServer = new LocalPrintServer();
-                PrintQueueCollection myPrintQueues = myPrintServer.GetPrintQueues(
+                using (LocalPrintServer myPrintServer = new LocalPrintServer())
+                using (PrintQueueCollection myPrintQueues = myPrintServer.GetPrintQueues(
                                                 new EnumeratedPrintQueueTypes[]
-{ EnumeratedPrintQueueTypes.Local,EnumeratedPrintQueueTypes.Connections });
-
-                List<string> printers = new List<string>();
-                foreach (PrintQueue pq in myPrintQueues)
+{ EnumeratedPrintQueueTypes.Local,EnumeratedPrintQueueTypes.Connections }))
                 {
-                    printers.Add(pq.FullName);
-                }
+                    List<string> printers = new List<string>();
+                    foreach (PrintQueue pq in myPrintQueues)
+                    {
+                        printers.Add(pq.FullName);
+                    }
 
-                return printers;
+                    return printers;
+                }
             }
             catch (Exception ex)
             {

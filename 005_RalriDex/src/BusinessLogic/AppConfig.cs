@@ -51,6 +51,7 @@ namespace RalriDex.BusinessLogic
 				catch(Exception ex)
 				{
 					RalriDexLogger.LogException(ex);
+					return;
 				}
 
 				string passData = parameter;
