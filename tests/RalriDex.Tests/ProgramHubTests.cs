@@ -3,9 +3,9 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net.NetworkInformation;
+using System.Xml.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using System.Xml.Linq;
 using Xunit;
 
 namespace RalriDex.Tests
@@ -33,7 +33,8 @@ namespace RalriDex.Tests
                 File.Copy(file, Path.Combine(directory, Path.GetFileName(file)));
             string configPath = Path.Combine(directory, "RalriDex.exe.config");
             XDocument config = XDocument.Load(configPath);
-            config.Descendants("add").Single(add => (string)add.Attribute("key") == "RelayServiceURL").SetAttributeValue("value", "http://localhost:8090/?group=1");
+            XElement relay = config.Descendants("add").Single(add => (string)add.Attribute("key") == "RelayServiceURL");
+            relay.SetAttributeValue("value", (string)relay.Attribute("value") + "?group=1");
             config.Save(configPath);
 
             using (Process second = Process.Start(new ProcessStartInfo("mono", Path.Combine(directory, "RalriDex.exe")) { UseShellExecute = false }))
