@@ -15,7 +15,7 @@ namespace RalriDex.Tests
     /// </summary>
     public class ProgramFixture : IDisposable
     {
-        public static readonly string ExeDirectory = Path.Combine(TestSupport.Root, "004_RalriDex/bin/Debug/net48");
+        public static readonly string ExeDirectory = Path.Combine(TestSupport.Root, "RalriDex/bin/Debug/net48");
         private readonly Process program;
         public readonly HubConnection Connection;
         public readonly IHubProxy Hub;
