@@ -20,13 +20,11 @@ namespace RalriDex
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
 
-            string browserId = string.Empty;
-            browserId = AppInstance.ParseParameter(args);
+            string browserId = AppInstance.ParseParameter(args);
 
-            int currentID = 0;
             // A second launch hands its browser ID to the running instance over the pipe and
             // exits.
-            if (AppInstance.IsAppRunning(out currentID))
+            if (AppInstance.IsAppRunning(out int currentID))
             {
                 AppInstance.SendDataToRunningApp(PIPE_NAME, browserId, currentID);
                 return;

@@ -9,8 +9,6 @@ namespace System.Printing
 {
     public enum EnumeratedPrintQueueTypes { Local, Connections }
 
-    public enum PrintQueueStatus { None, NotAvailable }
-
     public class PrintQueue
     {
         public PrintQueue(string fullName)
@@ -19,9 +17,6 @@ namespace System.Printing
         }
 
         public string FullName { get; }
-
-        public PrintQueueStatus QueueStatus =>
-            new PrinterSettings { PrinterName = FullName }.IsValid ? PrintQueueStatus.None : PrintQueueStatus.NotAvailable;
     }
 
     // Neither the collection nor the server holds a spooler handle here, so Dispose has nothing to release.

@@ -93,10 +93,10 @@ namespace RalriDex.BuisnessLogic
                     using (Image cpy = Image.FromStream(ms))
                     {
                         //Adjust the size of the image to fit the page:
-                        if ((double)cpy.Width / (double)cpy.Height > (double)m.Width / (double)m.Height)
-                            m.Height = (int)((double)cpy.Height / (double)cpy.Width * m.Width);
+                        if ((double)cpy.Width / cpy.Height > (double)m.Width / m.Height)
+                            m.Height = (int)((double)cpy.Height / cpy.Width * m.Width);
                         else
-                            m.Width = (int)((double)cpy.Width / (double)cpy.Height * m.Height);
+                            m.Width = (int)((double)cpy.Width / cpy.Height * m.Height);
 
                         ev.Graphics.DrawImage(cpy, m);
                     }

@@ -5,7 +5,6 @@ using NLog;
 using System;
 using System.Configuration;
 using System.Drawing.Printing;
-using System.Globalization;
 using System.Linq;
 using System.Printing;
 using System.Runtime.InteropServices;
@@ -141,7 +140,7 @@ namespace RalriDex.BuisnessLogic
 
                     // Only orientation is taken from the preferences. Margins are forced to zero
                     // afterwards either way.
-                    ConfigurePrinterFromPreferences(doc, ref printDocument);
+                    ConfigurePrinterFromPreferences(doc, printDocument);
                     //Remove the extra space on the edges
 
                     printDocument.DefaultPageSettings.Margins.Left = 0;
@@ -178,7 +177,6 @@ namespace RalriDex.BuisnessLogic
                         // Writes the resolved queue name back into the document for later use and
                         // logging.
                         doc.PrinterName = pdQueue.FullName;
-                        var printerstatus = pdQueue.QueueStatus;
                         if (!usePDFiumPrintHandling)
                         {
                             // Handlers go on the PrintDocument created in this call, so repeated
@@ -235,10 +233,8 @@ namespace RalriDex.BuisnessLogic
 
                 foreach (var pageData in CurrentDoc.Pages)
                 {
-                    Byte[] bytes = new Byte[pageData.Count];
-                    IntPtr unmanagedPointer = new IntPtr(0);
-                    var count = Convert.ToInt32(pageData.Count, CultureInfo.InvariantCulture.NumberFormat);
-                    unmanagedPointer = Marshal.AllocCoTaskMem(count);
+                    int count = pageData.Count;
+                    IntPtr unmanagedPointer = Marshal.AllocCoTaskMem(count);
                     Marshal.Copy(pageData.ToArray(), 0, unmanagedPointer, count);
 
                     RalriDexLogger.Log(LogLevel.Info, "PrintDataMax: Started Internal-printing document: SendBytesToPrinter " + doc.DocumentName + ": printerName: " + doc.PrinterName);
@@ -341,7 +337,7 @@ namespace RalriDex.BuisnessLogic
             DocumentStore.Instance.WaitFlag.Set();
         }
 
-        private void ConfigurePrinterFromPreferences(Document doc, ref PrintDocument printDocument)
+        private void ConfigurePrinterFromPreferences(Document doc, PrintDocument printDocument)
         {
             // No settings means the printer's own defaults are kept.
             if (doc.PrintSettings == null)

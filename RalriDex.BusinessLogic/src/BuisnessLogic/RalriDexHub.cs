@@ -22,11 +22,11 @@ namespace RalriDex.BuisnessLogic
             var ServerURI = string.Empty;
             if (!string.IsNullOrEmpty(ConfigurationManager.AppSettings["RalriDexURL"]))
             {
-                ServerURI = ConfigurationManager.AppSettings["RalriDexURL"].ToString();
+                ServerURI = ConfigurationManager.AppSettings["RalriDexURL"];
             }
             else if (!string.IsNullOrEmpty(ConfigurationManager.AppSettings["RalriDexURLTest"]))
             {
-                ServerURI = ConfigurationManager.AppSettings["RalriDexURLTest"].ToString();
+                ServerURI = ConfigurationManager.AppSettings["RalriDexURLTest"];
             }
             return ServerURI;
         }
@@ -36,7 +36,7 @@ namespace RalriDex.BuisnessLogic
             var ServerURI = string.Empty;
             if (!string.IsNullOrEmpty(ConfigurationManager.AppSettings["RelayServiceURL"]))
             {
-                ServerURI = ConfigurationManager.AppSettings["RelayServiceURL"].ToString();
+                ServerURI = ConfigurationManager.AppSettings["RelayServiceURL"];
             }
             return ServerURI;
         }
@@ -50,20 +50,18 @@ namespace RalriDex.BuisnessLogic
         {
             try
             {
-                if (message is JObject)
+                if (message is JObject fileToPrint)
                 {
-                    var fileToPrint = message as JObject;
                     var fileName = string.Empty;
                     if (fileToPrint.TryGetValue("fileName", StringComparison.InvariantCultureIgnoreCase, out JToken tokenFileName) || fileToPrint.TryGetValue("documentName", StringComparison.InvariantCultureIgnoreCase, out tokenFileName))
                     {
                         fileName = tokenFileName.ToString();
                     }
                     RalriDexLogger.Log(LogLevel.Info, $"Received Document: {fileName}");
-                    var justToLiveForPrinting = new Action(() =>
+                    queue.actionsToProcess.Enqueue(() =>
                     {
                         PrintHelper.Print(fileToPrint, fileName);
                     });
-                    queue.actionsToProcess.Enqueue(justToLiveForPrinting);
                 }
             }
             catch (Exception ex)

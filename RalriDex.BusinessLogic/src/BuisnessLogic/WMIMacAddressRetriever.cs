@@ -26,7 +26,7 @@ namespace RalriDex.BuisnessLogic
             var result = from p in objectSearch.Get().Cast<ManagementObject>().OrderBy(p => Convert.ToUInt32(p.Properties["Index"].Value))
                          select new Win32NetworkAdapter(p);
 
-            return result.Cast<IWin32NetworkAdapter>();
+            return result;
         }
 
         ///<summary>
@@ -40,27 +40,25 @@ namespace RalriDex.BuisnessLogic
             var result = from p in objectSearch.Get().Cast<ManagementObject>()
                          select new WinNetworkAdapterConfiguration(p);
 
-            return result.Cast<IWin32NetworkAdapter>();
+            return result;
         }
 
         private string GetMacAddress()
         {
+            string result = string.Empty;
+            long speed = -1;
+            foreach (NetworkInterface adapter in NetworkInterface.GetAllNetworkInterfaces())
             {
-                string result = string.Empty;
-                long speed = -1;
-                foreach (NetworkInterface adapter in NetworkInterface.GetAllNetworkInterfaces())
+                string macAddress = adapter.GetPhysicalAddress().ToString();
+
+                if ((adapter.Speed > speed) && !String.IsNullOrEmpty(macAddress) && (macAddress.Length >= 12))
                 {
-                    string macAddress = adapter.GetPhysicalAddress().ToString();
-
-                    if ((adapter.Speed > speed) && !String.IsNullOrEmpty(macAddress) && (macAddress.Length >= 12))
-                    {
-                        speed = adapter.Speed;
-                        result = macAddress;
-                    }
+                    speed = adapter.Speed;
+                    result = macAddress;
                 }
-
-                return result;
             }
+
+            return result;
         }
 
         /// <summary>

@@ -54,12 +54,10 @@ namespace RalriDex.BusinessLogic
 					return;
 				}
 
-				string passData = parameter;
-
 				using (var ipcStreamWriter = new StreamWriter(ipcpipe))
 				{
 					ipcStreamWriter.AutoFlush = true;
-					ipcStreamWriter.WriteLine(passData);
+					ipcStreamWriter.WriteLine(parameter);
 				}
 			}
 		}
@@ -105,7 +103,7 @@ namespace RalriDex.BusinessLogic
             if (string.IsNullOrWhiteSpace(ConfigurationManager.AppSettings[name]))
                 return value;
 
-            bool.TryParse(ConfigurationManager.AppSettings[name].ToString(), out value);
+            bool.TryParse(ConfigurationManager.AppSettings[name], out value);
 
 
             return value;

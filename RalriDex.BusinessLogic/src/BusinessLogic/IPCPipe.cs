@@ -67,7 +67,7 @@ namespace RalriDex.BusinessLogic
             }
         }
 
-        private void WaitForConnectionCallBack(System.IAsyncResult iar)
+        private void WaitForConnectionCallBack(IAsyncResult iar)
         {
             try
             {

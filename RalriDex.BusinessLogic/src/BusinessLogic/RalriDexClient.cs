@@ -134,8 +134,7 @@ namespace RalriDex.BusinessLogic
                     RalriDexLogger.Log(LogLevel.Info, "Received Document: " + fileName);
                     // Printing is queued rather than done here, so the hub callback returns at
                     // once.
-                    Action a = ()=> { PrintHelper.Print(fileToPrint, fileName); };
-                    PrintHelper.queue.actionsToProcess.Enqueue(a);
+                    PrintHelper.queue.actionsToProcess.Enqueue(() => { PrintHelper.Print(fileToPrint, fileName); });
                 }
             }
             catch (Exception ex)
