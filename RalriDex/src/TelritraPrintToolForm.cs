@@ -158,9 +158,9 @@ namespace RalriDex
         /// </summary>
         private void SetBrowserID(string browserID)
         {
-            string temp = IPCPipe.RemoveProtocol(browserID);
-            RalriDexLogger.Log(LogLevel.Trace, $"SetBrowserID d: {browserID} and {temp}");
-            Properties.Settings.Default["BrowserID"] = temp;
+            string strippedBrowserID = IPCPipe.RemoveProtocol(browserID);
+            RalriDexLogger.Log(LogLevel.Trace, $"SetBrowserID d: {browserID} and {strippedBrowserID}");
+            Properties.Settings.Default["BrowserID"] = strippedBrowserID;
             Properties.Settings.Default.Save();
             RalriDexLogger.Log(LogLevel.Trace, $" after save {Properties.Settings.Default["BrowserID"]}");
         }
@@ -246,8 +246,8 @@ namespace RalriDex
             // Cleared first so that reloading does not duplicate printer entries.
             this.RemoveLinks(this.PrintTestPageMenuItem.DropDownItems);
 
-            var printerNameStringArray = PrinterHelper.GetLocalPrinterList();
-            foreach (var printerName in printerNameStringArray)
+            var printerNames = PrinterHelper.GetLocalPrinterList();
+            foreach (var printerName in printerNames)
             {
                 this.PrintTestPageMenuItem.DropDownItems.Add(this.CreateTestPrinterItem(printerName));
             }

@@ -11,8 +11,7 @@ namespace RalriDex.BuisnessLogic
         public static void PrintTestPage(string printerName)
         {
             WshShell shell = new WshShell();
-            string cmd;
-            cmd = @"RUNDLL32 PRINTUI.DLL,PrintUIEntry /k /n """ + (printerName ?? string.Empty).Replace("\"", string.Empty) + @"""";
+            string cmd = @"RUNDLL32 PRINTUI.DLL,PrintUIEntry /k /n """ + (printerName ?? string.Empty).Replace("\"", string.Empty) + @"""";
             object oWindowStyle = null;
             object oWaitOnReturn = null;
             shell.Run(cmd, ref oWindowStyle, ref oWaitOnReturn);

@@ -283,8 +283,8 @@ namespace RalriDex.BuisnessLogic
                         // Start a page.
                         if (StartPagePrinter(hPrinter))
                         {
-                            var _copies = printDocument.PrinterSettings.Copies;
-                            for (int _printingCopy = 0; _printingCopy < _copies; _printingCopy++)
+                            var copies = printDocument.PrinterSettings.Copies;
+                            for (int copy = 0; copy < copies; copy++)
                             {
                                 // Write your bytes.
                                 success = WritePrinter(hPrinter, pBytes, dwCount, out dwWritten);

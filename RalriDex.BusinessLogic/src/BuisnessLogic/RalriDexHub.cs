@@ -19,31 +19,31 @@ namespace RalriDex.BuisnessLogic
 
         public static string GetServerURI()
         {
-            var ServerURI = string.Empty;
+            var serverURI = string.Empty;
             if (!string.IsNullOrEmpty(ConfigurationManager.AppSettings["RalriDexURL"]))
             {
-                ServerURI = ConfigurationManager.AppSettings["RalriDexURL"];
+                serverURI = ConfigurationManager.AppSettings["RalriDexURL"];
             }
             else if (!string.IsNullOrEmpty(ConfigurationManager.AppSettings["RalriDexURLTest"]))
             {
-                ServerURI = ConfigurationManager.AppSettings["RalriDexURLTest"];
+                serverURI = ConfigurationManager.AppSettings["RalriDexURLTest"];
             }
-            return ServerURI;
+            return serverURI;
         }
 
         public static string GetRelayServerURI()
         {
-            var ServerURI = string.Empty;
+            var serverURI = string.Empty;
             if (!string.IsNullOrEmpty(ConfigurationManager.AppSettings["RelayServiceURL"]))
             {
-                ServerURI = ConfigurationManager.AppSettings["RelayServiceURL"];
+                serverURI = ConfigurationManager.AppSettings["RelayServiceURL"];
             }
-            return ServerURI;
+            return serverURI;
         }
 
-        public static IDisposable Start(string ServerURI)
+        public static IDisposable Start(string serverURI)
         {
-            return WebApp.Start(ServerURI);
+            return WebApp.Start(serverURI);
         }
 
         public void Send(string name, object message)
